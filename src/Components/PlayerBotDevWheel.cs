@@ -1,0 +1,32 @@
+using Agents;
+using BetterBots.Managers;
+using Enemies;
+using Il2CppInterop.Runtime.Injection;
+using Player;
+using UnityEngine;
+
+namespace BetterBots.Components
+{
+    public class PlayerBotDevWheel : MonoBehaviorFixed
+    {
+        private void Update()
+        {
+            // Debug hotkey: on F5 it finds the bot nearest the local player and reads its root
+            // action without using it.
+            if (UnityEngine.Input.GetKeyDown(KeyCode.F5))
+            {
+                PlayerBotManagerExtended.TryToGetClosestPlayerAgentToPlayer(PlayerManager.GetLocalPlayerAgent(), out PlayerAgent? closestAgent);
+
+                // The out value is used without checking the method's result, so a missing agent
+                // throws here.
+                var c = closestAgent.GetComponent<PlayerAIBot>();
+
+
+                if (c != null)
+                {
+                    var root = c.m_rootAction.ActionBase.TryCast<RootPlayerBotAction>();
+                }
+            }
+        }
+    }
+}

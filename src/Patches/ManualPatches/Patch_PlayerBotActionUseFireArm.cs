@@ -1,0 +1,19 @@
+using BetterBots.Managers;
+using HarmonyLib;
+using Player;
+using UnityEngine;
+
+namespace BetterBots.Patches.ManualPatches
+{
+    [HarmonyPatch(typeof(PlayerBotActionUseFirearm))]
+    class Patch_PlayerBotActionUseFireArm
+    {
+        [HarmonyPrefix]
+        [HarmonyPatch(nameof(PlayerBotActionUseFirearm.TestFriendlyFire))]
+        static bool Pre_TestFriendlyFire(PlayerBotActionUseFirearm __instance, ref bool __result)
+        {
+            __result = PlayerBotManagerExtended.TryToHitEnemy(__instance.m_agent, out var point, out var hit);
+            return false;
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using Player;
+
+namespace BetterBots.PlayerActionBotDescriptors
+{
+    /// <summary>
+    /// Subclasses can override GetDebugInformation to append action-specific lines to this shared
+    /// status, layers and priority block.
+    /// </summary>
+    public abstract class PlayerBotActionDebugBase
+    {
+        public virtual string GetDebugInformation(PlayerBotActionBase m_actionBase)
+        {
+            // Each field starts with a newline and tab, so the block hangs indented under whatever
+            // header the caller prints first.
+            return "\n\tStatus : " + m_actionBase.m_descBase.Status.ToString() +
+                "\n\tRequiredLayers : " + m_actionBase.m_descBase.RequiredLayers.ToString() +
+                "\n\tPriority : <color=orange>" + m_actionBase.m_descBase.Prio.ToString() +"</color>";
+        }
+    }
+}
