@@ -2,7 +2,6 @@ using Agents;
 using BetterBots.Data;
 using BetterBots.Utils;
 using ChainedPuzzles;
-using Holo;
 using Player;
 using System;
 using UnityEngine;

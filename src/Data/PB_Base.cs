@@ -1,4 +1,3 @@
-using BetterBots.Managers.Data;
 using GameData;
 using Gear;
 using LevelGeneration;

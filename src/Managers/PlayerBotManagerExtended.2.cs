@@ -7,7 +7,6 @@ using Player;
 using SNetwork;
 using System;
 using UnityEngine;
-using UnityEngine.Profiling;
 using Agents;
 
 namespace BetterBots.Managers

@@ -87,5 +87,10 @@ namespace BetterBots.PlayerBotActionDebugs
         }
 
         protected virtual void PostAdditionalFields(PA action) { }
+
+        /// <summary>
+        /// Lines appended after the base debug text; none by default.
+        /// </summary>
+        protected virtual string GetSuffixDebugInformation(PA action) => string.Empty;
     }
 }

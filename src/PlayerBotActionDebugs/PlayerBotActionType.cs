@@ -2,7 +2,6 @@ using BetterBots.Attributes;
 using Enemies;
 using Player;
 using UnityEngine;
-using static BetterBots.Patches.PlayerBotPatches;
 
 namespace BetterBots.PlayerBotActionDebugs
 {

@@ -2,7 +2,7 @@ using BetterBots.Managers;
 using Gear;
 using HarmonyLib;
 using UnityEngine;
-using Weapon;
+using static Weapon;
 
 namespace BetterBots.Patches.ManualPatches
 {
