@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's physics and navigation: plain geometry over the scene's colliders as
 // axis-aligned boxes, filtered by GameObject.layer against the mask. As in Unity, a ray ignores a
-// collider it starts inside. The whole level counts as walkable nav mesh.
+// collider it starts inside. The nav mesh is a flat floor at height 0 under the whole level.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -155,10 +155,13 @@ namespace UnityEngine.AI
     {
         public const int AllAreas = -1;
 
+        /// <summary>
+        /// The floor point under or over the source, when it lies within maxDistance.
+        /// </summary>
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition };
-            return true;
+            hit = new NavMeshHit { position = new Vector3(sourcePosition.x, 0f, sourcePosition.z) };
+            return Math.Abs(sourcePosition.y) <= maxDistance;
         }
     }
 }
