@@ -443,9 +443,16 @@ namespace Player
             m_state = state;
         }
 
+        /// <summary>
+        /// An invalid plan falls back to idle; idle runs the idle step.
+        /// </summary>
         public override void Update()
         {
-            if (m_state == State.Idle)
+            if (m_state == State.Invalid)
+            {
+                m_state = State.Idle;
+            }
+            else if (m_state == State.Idle)
             {
                 UpdateStateIdle();
             }

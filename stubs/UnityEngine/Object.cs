@@ -39,28 +39,33 @@ namespace UnityEngine
             }
 
             GameObject gameObject = obj as GameObject ?? (obj as Transform)?.gameObject;
-            if (gameObject != null)
+            if (gameObject == null)
             {
-                foreach (Transform child in gameObject.transform.m_children.ToArray())
-                {
-                    Destroy(child.gameObject);
-                }
-                foreach (Component component in gameObject.m_components.ToArray().Reverse())
-                {
-                    Destroy(component);
-                }
-                gameObject.m_destroyed = true;
-                GameObject.s_all.Remove(gameObject);
+                DestroyComponent((Component)obj);
                 return;
             }
 
-            var destroyedComponent = (Component)obj;
-            if (destroyedComponent is MonoBehaviour behaviour)
+            foreach (Transform child in gameObject.transform.m_children.ToArray())
+            {
+                Destroy(child.gameObject);
+            }
+            foreach (Component component in gameObject.m_components.ToArray().Reverse())
+            {
+                DestroyComponent(component);
+            }
+            gameObject.transform.parent = null;
+            gameObject.m_destroyed = true;
+            GameObject.s_all.Remove(gameObject);
+        }
+
+        private static void DestroyComponent(Component component)
+        {
+            if (component is MonoBehaviour behaviour)
             {
                 Engine.Call(behaviour, "OnDestroy");
             }
-            destroyedComponent.gameObject.m_components.Remove(destroyedComponent);
-            destroyedComponent.m_destroyed = true;
+            component.gameObject.m_components.Remove(component);
+            component.m_destroyed = true;
         }
 
         public static void DontDestroyOnLoad(Object target)
