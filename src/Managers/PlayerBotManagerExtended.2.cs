@@ -76,6 +76,7 @@ namespace BetterBots.Managers
 
         public static void Update()
         {
+            UpdateForcedUnlockObjective();
         }
 
         /// <summary>

@@ -84,6 +84,14 @@ public sealed class World
     }
 
     /// <summary>
+    /// An item lying inside the container's box.
+    /// </summary>
+    public static Item Loot(LG_WeakResourceContainer container, uint id, InventorySlot slot = InventorySlot.ResourcePack)
+    {
+        return Item.Spawn<Item>("Item " + id, id, slot, container.transform.position + new Vector3(0f, 0.5f, 0f));
+    }
+
+    /// <summary>
     /// A wall box on the default layer.
     /// </summary>
     public static GameObject Wall(Vector3 center, Vector3 size)
