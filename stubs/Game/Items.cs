@@ -257,12 +257,16 @@ namespace Gear
         public float GetCurrentClipRel() => (float)m_clip / ClipSize;
 
         /// <summary>
-        /// Applies a hit: the agent whose collider the ray met takes the damage. True when an
-        /// agent was hit.
+        /// Applies a hit: the hit effect moves to the hit point and the agent whose collider the
+        /// ray met takes the damage. True when an agent was hit.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool BulletHit(WeaponHitData weaponRayData, bool doDamage, float additionalDis = 0f, uint damageSearchID = 0, bool allowDirectionalBonus = true)
         {
+            if (weaponRayData.vfxBulletHit != null)
+            {
+                weaponRayData.vfxBulletHit.transform.position = weaponRayData.rayHit.point;
+            }
             Agent agent = weaponRayData.rayHit.collider?.GetComponentInParent<Agent>();
             if (agent == null)
             {
