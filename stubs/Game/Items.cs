@@ -25,7 +25,6 @@ namespace GameData
         public static class Item
         {
             public const uint AmmoPackWeapon = 101;
-            public const uint MediPack = 102;
             public const uint CONSUMABLE_GlowStick = 114;
             public const uint CONSUMABLE_GlowStick_Christmas = 115;
             public const uint CONSUMABLE_GlowStick_Halloween = 116;

@@ -12,7 +12,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; }
     }
 
     public class WaitForSeconds
@@ -41,7 +40,6 @@ namespace UnityEngine
         /// </summary>
         public static void Step(float deltaTime = 0.05f)
         {
-            Time.deltaTime = deltaTime;
             Time.time += deltaTime;
 
             MonoBehaviour[] behaviours = Object.FindObjectsOfType<MonoBehaviour>();
