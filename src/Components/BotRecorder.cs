@@ -402,7 +402,7 @@ namespace BetterBots.Components
                         lookDir = m_agent.TargetLookDir,
                         courseNode = new AIGraph.pCourseNode()
                         {
-                            courseNodeIDPlusOne = (byte)m_agent.CourseNode.NodeID
+                            courseNodeIDPlusOne = (byte)(m_agent.CourseNode.NodeID + 1)
                         },
                         plocStateReferenceID = (int)m_agent.Locomotion.m_currentStateEnum,
                         goodPosition = foundPosition,
@@ -787,7 +787,6 @@ namespace BetterBots.Components
         {
         }
 
-        [HideFromIl2Cpp]
         private void OnDestroy()
         {
             BotRecorderManager.DeRegisterRecorder(this);

@@ -183,6 +183,10 @@ namespace Player
             transform.position = position;
             transform.rotation = rotation;
             TargetLookDir = pPlayerLocationData.lookDir;
+            if (pPlayerLocationData.courseNode.courseNodeIDPlusOne != 0)
+            {
+                CourseNode = AIG_CourseNode.s_nodes[pPlayerLocationData.courseNode.courseNodeIDPlusOne - 1];
+            }
             m_lastWarpSoundEvent = Dimension?.DimensionData?.SoundEventOnWarpTo ?? 0;
         }
     }

@@ -126,6 +126,11 @@ namespace UnityEngine
                 for (Type declaring = type; method == null && declaring != typeof(MonoBehaviour); declaring = declaring.BaseType)
                 {
                     method = declaring.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    // The class injector leaves a method marked [HideFromIl2Cpp] out, so the host never calls it.
+                    if (method != null && method.IsDefined(typeof(Il2CppInterop.Runtime.Attributes.HideFromIl2CppAttribute), false))
+                    {
+                        method = null;
+                    }
                 }
                 s_messages[(type, message)] = method;
             }

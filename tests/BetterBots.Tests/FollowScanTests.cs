@@ -20,6 +20,7 @@ public class FollowScanTests
         Frames();
 
         Assert.True(Vector3.Distance(bot.Position, human.Position) <= 5f);
+        Assert.Same(world.Corridor, bot.CourseNode);
         Assert.Equal(0u, bot.m_lastWarpSoundEvent);
         Assert.Equal(1u, bot.Dimension.DimensionData.SoundEventOnWarpTo);
     }
