@@ -5,7 +5,7 @@ using Player;
 namespace BetterBots
 {
     /// <summary>
-    /// Typed handles to the bot's root actions, filled from the highlight action's base.
+    /// Typed handles to the bot's root actions, each filled from its own action's base.
     /// </summary>
     public class PlayerBotActionCollection
     {
@@ -22,20 +22,16 @@ namespace BetterBots
 
         public void OnSetupRootAction(RootPlayerBotAction rootAction)
         {
-            // Each TryCast gives null unless the highlight action's base is of that exact type, so
-            // at most the fields of matching types are set.
             HighLight = rootAction.m_highlightAction.ActionBase.TryCast<PlayerBotActionHighlight>();
-            Idle = rootAction.m_highlightAction.ActionBase.TryCast<PlayerBotActionIdle>();
-            Follow = rootAction.m_highlightAction.ActionBase.TryCast<PlayerBotActionFollow>();
-            UseBioScan = rootAction.m_highlightAction.ActionBase.TryCast<PlayerBotActionUseBioscan>();
-            Attack = rootAction.m_highlightAction.ActionBase.TryCast<PlayerBotActionAttack>();
-            Revive = rootAction.m_highlightAction.ActionBase.TryCast<PlayerBotActionRevive>();
-            UseEnemyScanner = rootAction.m_highlightAction.ActionBase.TryCast<PlayerBotActionUseEnemyScanner>();
-            // TagEnemies uses the same type and source as UseEnemyScanner, so both always hold the
-            // same value.
-            TagEnemies = rootAction.m_highlightAction.ActionBase.TryCast<PlayerBotActionUseEnemyScanner>();
-            CollectItem = rootAction.m_highlightAction.ActionBase.TryCast<PlayerBotActionCollectItem>();
-            ShareResourcePack = rootAction.m_highlightAction.ActionBase.TryCast<PlayerBotActionShareResourcePack>();
+            Idle = rootAction.m_idleAction.ActionBase.TryCast<PlayerBotActionIdle>();
+            Follow = rootAction.m_followLeaderAction.ActionBase.TryCast<PlayerBotActionFollow>();
+            UseBioScan = rootAction.m_useBioscanAction.ActionBase.TryCast<PlayerBotActionUseBioscan>();
+            Attack = rootAction.m_attackAction.ActionBase.TryCast<PlayerBotActionAttack>();
+            Revive = rootAction.m_reviveAction.ActionBase.TryCast<PlayerBotActionRevive>();
+            UseEnemyScanner = rootAction.m_useEnemyScannerAction.ActionBase.TryCast<PlayerBotActionUseEnemyScanner>();
+            TagEnemies = rootAction.m_tagEnemiesAction.ActionBase.TryCast<PlayerBotActionUseEnemyScanner>();
+            CollectItem = rootAction.m_collectItemAction.ActionBase.TryCast<PlayerBotActionCollectItem>();
+            ShareResourcePack = rootAction.m_shareResourceAction.ActionBase.TryCast<PlayerBotActionShareResourcePack>();
         }
     }
 }

@@ -61,8 +61,8 @@ namespace BetterBots.Components
         {
             BackpackItem item;
 
-            // True only if the gear slot holds the lock melter consumable.
-            if (!PlayerBackpackManager.GetBackpack(m_bot.Agent.Owner).TryGetBackpackItem(InventorySlot.GearClass, out item))
+            // True only if the consumable slot holds the lock melter.
+            if (!PlayerBackpackManager.GetBackpack(m_bot.Agent.Owner).TryGetBackpackItem(InventorySlot.Consumable, out item))
             {
                 return false;
             }
@@ -402,7 +402,7 @@ namespace BetterBots.Components
                         lookDir = m_agent.TargetLookDir,
                         courseNode = new AIGraph.pCourseNode()
                         {
-                            courseNodeIDPlusOne = (byte)(m_agent.CourseNode.NodeID + 1)
+                            courseNodeIDPlusOne = (byte)(client.CourseNode.NodeID + 1)
                         },
                         plocStateReferenceID = (int)m_agent.Locomotion.m_currentStateEnum,
                         goodPosition = foundPosition,

@@ -83,10 +83,13 @@ namespace BetterBots.Components
                             {
                                 if (core.IsExitPuzzle is false)
                                 {
-                                    // The cast result is used without a null check, so every
-                                    // non-exit bulkhead core is assumed to be a bioscan core.
-                                    var cast = core.TryCast<CP_Bioscan_Core>()!;
-                                    cast.m_hasAlarm = false;
+                                    // Only bioscan cores carry an alarm; clusters and other
+                                    // cores are left as they are.
+                                    var cast = core.TryCast<CP_Bioscan_Core>();
+                                    if (cast != null)
+                                    {
+                                        cast.m_hasAlarm = false;
+                                    }
                                 }
                             }
                         }

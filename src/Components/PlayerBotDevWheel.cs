@@ -17,9 +17,8 @@ namespace BetterBots.Components
             {
                 PlayerBotManagerExtended.TryToGetClosestPlayerAgentToPlayer(PlayerManager.GetLocalPlayerAgent(), out PlayerAgent? closestAgent);
 
-                // The out value is used without checking the method's result, so a missing agent
-                // throws here.
-                var c = closestAgent.GetComponent<PlayerAIBot>();
+                // No agent found leaves the out value null, and nothing is read.
+                var c = closestAgent?.GetComponent<PlayerAIBot>();
 
 
                 if (c != null)

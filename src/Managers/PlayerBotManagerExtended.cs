@@ -136,10 +136,9 @@ namespace BetterBots.Managers
                     float distanceToLimb = (enemyEyePosition - damageLimbPosition).magnitude;
                     AimSpot aimSpotToTest = new AimSpot { DamLimb = damamgeLimbToTest, Prio = damamgeLimbToTest.m_type == eLimbDamageType.Weakspot ? AimSpot.WEAK_LIMB_PRIO : AimSpot.DEFAULT_LIMB_PRIO };
 
-                    // A later limb replaces the current best only if it is both closer to the eye
-                    // and of strictly higher Prio. Among equal-priority limbs, the first valid one
-                    // is kept.
-                    if (bestTargetAimSpot == null || (closestDist > distanceToLimb && aimSpotToTest.Prio > bestTargetAimSpot.Prio))
+                    // A later limb replaces the current best if it is of higher Prio, or of equal
+                    // Prio and closer to the eye.
+                    if (bestTargetAimSpot == null || aimSpotToTest.Prio > bestTargetAimSpot.Prio || (closestDist > distanceToLimb && aimSpotToTest.Prio == bestTargetAimSpot.Prio))
                     {
                         closestDist = distanceToLimb;
                         bestTargetAimSpot = aimSpotToTest;

@@ -213,6 +213,9 @@ namespace Player
         public PlayerBotActionHighlight.Descriptor m_highlightAction = new PlayerBotActionHighlight.Descriptor();
         public PlayerBotActionUnlock.Descriptor m_unlockAction = new PlayerBotActionUnlock.Descriptor();
         public PlayerBotActionAttack.Descriptor m_attackAction = new PlayerBotActionAttack.Descriptor();
+        public PlayerBotActionIdle.Descriptor m_idleAction = new PlayerBotActionIdle.Descriptor();
+        public PlayerBotActionUseEnemyScanner.Descriptor m_useEnemyScannerAction = new PlayerBotActionUseEnemyScanner.Descriptor();
+        public PlayerBotActionUseEnemyScanner.Descriptor m_tagEnemiesAction = new PlayerBotActionUseEnemyScanner.Descriptor();
 
         public new class Descriptor : PlayerBotActionBase.Descriptor
         {
@@ -335,6 +338,9 @@ namespace Player
 
     public class PlayerBotActionIdle : PlayerBotActionBase
     {
+        public new class Descriptor : PlayerBotActionBase.Descriptor
+        {
+        }
     }
 
     public class PlayerBotActionFollow : PlayerBotActionBase

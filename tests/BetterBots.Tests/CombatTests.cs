@@ -22,7 +22,7 @@ public class CombatTests
         shotgun.m_clip = 8;
         EnemyAgent enemy = world.Enemy(10f, 0f);
         Dam_EnemyDamageLimb body = enemy.Damage.DamageLimbs[0];
-        Dam_EnemyDamageLimb weak = EnemyAllocator.AddLimb(enemy, eLimbDamageType.Weakspot, new Vector3(0f, 1.2f, 0.3f), 0.2f);
+        Dam_EnemyDamageLimb weak = EnemyAllocator.AddLimb(enemy, eLimbDamageType.Weakspot, new Vector3(0f, 0.4f, 0.3f), 0.2f);
         enemy.Damage.DamageLimbs = new[] { body, enemy.m_headLimb, weak };
         Attack(bot, enemy);
         Vector3 Towards(Dam_EnemyDamageLimb limb) => (limb.GetComponent<Collider>().bounds.center - rifle.MuzzleAlign.position).normalized;

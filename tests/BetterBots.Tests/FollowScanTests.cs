@@ -20,7 +20,7 @@ public class FollowScanTests
         Frames();
 
         Assert.True(Vector3.Distance(bot.Position, human.Position) <= 5f);
-        Assert.Same(world.Corridor, bot.CourseNode);
+        Assert.Same(human.CourseNode, bot.CourseNode);
         Assert.Equal(0u, bot.m_lastWarpSoundEvent);
         Assert.Equal(1u, bot.Dimension.DimensionData.SoundEventOnWarpTo);
     }
@@ -75,7 +75,7 @@ public class FollowScanTests
         ChainedPuzzleManager.CreatePuzzle("Puzzle", scan);
         var door = new GameObject("Bulkhead").AddComponent<LG_BulkheadDoorController_Core>();
         CP_Bioscan_Core bulkheadScan = CP_Bioscan_Core.Build(new Vector3(15f, 0f, 0f), world.Hall, PlayerRequirement.None);
-        door.m_bulkheadScans[0] = new ChainedPuzzleInstance { m_chainedPuzzleCores = { bulkheadScan } };
+        door.m_bulkheadScans[0] = new ChainedPuzzleInstance { m_chainedPuzzleCores = { new GameObject("Cluster").AddComponent<CP_Cluster_Core>(), bulkheadScan } };
 
         string log = Host.CaptureLog(() =>
         {

@@ -142,7 +142,7 @@ public class ItemTests
         Frames(2);
         Assert.True(Root(near).m_unlockAction.IsTerminated() && Root(melter).m_unlockAction.IsTerminated());
 
-        Give<Item>(melter, InventorySlot.GearClass, GameData.GD.Item.CONSUMABLE_LockMelter);
+        Give<Item>(melter, InventorySlot.Consumable, GameData.GD.Item.CONSUMABLE_LockMelter);
         Frames(2);
         Assert.True(Root(near).m_unlockAction.IsTerminated());
         Assert.Equal(PlayerBotActionUnlock.Descriptor.MethodEnum.WeakLockFreeze, Root(melter).m_unlockAction.Method);
