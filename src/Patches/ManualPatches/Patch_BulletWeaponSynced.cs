@@ -6,7 +6,7 @@ using SNetwork;
 namespace BetterBots.Patches.ManualPatches
 {
     [HarmonyPatch(typeof(BulletWeaponSynced))]
-    class Patch_BullletWeaponSynced
+    class Patch_BulletWeaponSynced
     {
         [HarmonyPrefix]
         [HarmonyPatch(nameof(BulletWeaponSynced.Fire))]

@@ -10,7 +10,7 @@ namespace BetterBots.Patches.ManualPatches
     /// to look.
     /// </summary>
     [HarmonyPatch(typeof(PlayerBotActionUseFirearm))]
-    class Patch_PlayerBotActionUseFirearm
+    partial class Patch_PlayerBotActionUseFirearm
     {
         // Pre fix
         [HarmonyPrefix]

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace BetterBots.Patches.ManualPatches
 {
     [HarmonyPatch(typeof(PlayerBotActionUseFirearm))]
-    class Patch_PlayerBotActionUseFireArm
+    partial class Patch_PlayerBotActionUseFirearm
     {
         [HarmonyPrefix]
         [HarmonyPatch(nameof(PlayerBotActionUseFirearm.TestFriendlyFire))]
