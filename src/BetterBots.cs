@@ -53,12 +53,12 @@ namespace BetterBots
         {
             BBLog.Message("<<<<---------OnStartGame Better Bots------------>>>");
 
-            var bppObj = new GameObject();
-            bppObj.AddComponent<MonoBehaviorFixed>();
-            bppObj.AddComponent<PlayerBotManagerUpdater>();
+            var hostObject = new GameObject();
+            hostObject.AddComponent<MonoBehaviorFixed>();
+            hostObject.AddComponent<PlayerBotManagerUpdater>();
 
             // Keeps the host and its components alive across scene loads.
-            Object.DontDestroyOnLoad(bppObj);
+            Object.DontDestroyOnLoad(hostObject);
 
             OnStarted();
         }

@@ -85,7 +85,7 @@ namespace BetterBots.Components
         /// Rich-text prefix coloring the bot name with its player colour.
         /// </summary>
         [HideFromIl2Cpp]
-        private string Preffix => "Bot: <color=#" + ColorUtility.ToHtmlStringRGB(m_agent.Owner.PlayerColor) + ">" + m_botName + "</color> ";
+        private string Prefix => "Bot: <color=#" + ColorUtility.ToHtmlStringRGB(m_agent.Owner.PlayerColor) + ">" + m_botName + "</color> ";
 
         [HideFromIl2Cpp]
         private string GetLogInfo
@@ -144,7 +144,7 @@ namespace BetterBots.Components
             // Registration happens in Awake, and OnDestroy removes it from both managers, keeping
             // the registries in step with live recorders.
             BotRecorderManager.RegisterBotRecorder(this);
-            PlayerBotManagerExtended.RegisterBotRecoder(this);
+            PlayerBotManagerExtended.RegisterBotRecorder(this);
 
             if (m_bot == null)
             {
@@ -206,26 +206,26 @@ namespace BetterBots.Components
 
         private void UpdateCarryExpeditionItem()
         {
-            PlayerBotActionCarryExpeditionItem.Descriptor asss;
+            PlayerBotActionCarryExpeditionItem.Descriptor carryDescriptor;
             if (IsDangerousToContinueHoldingExpeditionItem())
             {
-                if (PlayerBotManagerExtended.TryGetActionDescriptor<PlayerBotActionCarryExpeditionItem.Descriptor>(m_bot, true, true, out asss))
+                if (PlayerBotManagerExtended.TryGetActionDescriptor<PlayerBotActionCarryExpeditionItem.Descriptor>(m_bot, true, true, out carryDescriptor))
                 {
-                    PlayerBotActionCarryExpeditionItem expo = asss.ActionBase.TryCast<PlayerBotActionCarryExpeditionItem>();
-                    if (expo != null)
+                    PlayerBotActionCarryExpeditionItem carryAction = carryDescriptor.ActionBase.TryCast<PlayerBotActionCarryExpeditionItem>();
+                    if (carryAction != null)
                     {
                         // The carry action is marked invalid and its collect step stopped before
                         // dropping, so the bot does not pick the item straight back up.
-                        expo.SetState(PlayerBotActionCarryExpeditionItem.State.Invalid);
-                        m_bot.StopAction(expo.m_collectAction);
-                        if (expo.m_isCarrying)
+                        carryAction.SetState(PlayerBotActionCarryExpeditionItem.State.Invalid);
+                        m_bot.StopAction(carryAction.m_collectAction);
+                        if (carryAction.m_isCarrying)
                         {
                             // Only a carried item that still has a live instance is dropped; the
                             // item lands at the bot's own position and rotation.
-                            if (expo.m_backpack.TryGetBackpackItem(InventorySlot.ResourcePack, out var item) && item.Instance)
+                            if (carryAction.m_backpack.TryGetBackpackItem(InventorySlot.ResourcePack, out var item) && item.Instance)
                             {
                                 PlayerBackpackManager.WantToDropItem(m_agent.Owner, item.Instance.Get_pItemData(), m_agent.Position, m_agent.Rotation);
-                                expo.m_isCarrying = false;
+                                carryAction.m_isCarrying = false;
                             }
                         }
                         // The abort time is stamped each frame danger persists.
@@ -502,21 +502,21 @@ namespace BetterBots.Components
         [HideFromIl2Cpp]
         private void ForceBulletAttack()
         {
-            PlayerBotActionAttack desc = m_rootAction.m_attackAction.ActionBase.TryCast<PlayerBotActionAttack>();
-            if (desc != null)
+            PlayerBotActionAttack attack = m_rootAction.m_attackAction.ActionBase.TryCast<PlayerBotActionAttack>();
+            if (attack != null)
             {
-                desc.m_desc.Means = PlayerBotActionAttack.AttackMeansEnum.Bullet;
-                desc.m_desc.Stance = PlayerBotActionAttack.StanceEnum.Ground;
+                attack.m_desc.Means = PlayerBotActionAttack.AttackMeansEnum.Bullet;
+                attack.m_desc.Stance = PlayerBotActionAttack.StanceEnum.Ground;
             }
         }
 
         [HideFromIl2Cpp]
         private void ForceMeleeAttack()
         {
-            PlayerBotActionAttack desc = m_rootAction.m_attackAction.ActionBase.TryCast<PlayerBotActionAttack>();
-            if (desc != null)
+            PlayerBotActionAttack attack = m_rootAction.m_attackAction.ActionBase.TryCast<PlayerBotActionAttack>();
+            if (attack != null)
             {
-                desc.m_desc.Means = PlayerBotActionAttack.AttackMeansEnum.Melee;
+                attack.m_desc.Means = PlayerBotActionAttack.AttackMeansEnum.Melee;
             }
         }
 

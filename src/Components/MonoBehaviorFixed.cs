@@ -192,7 +192,7 @@ namespace BetterBots.Components
                                 {
                                     // The scan list is not cleared between instances, so scans
                                     // from earlier active instances are visited again here.
-                                    scans.Add(biocore.TryCast<CP_Bioscan_Core>());
+                                    scans.Add(biocore);
                                 }
                             }
                         }
@@ -365,10 +365,10 @@ namespace BetterBots.Components
                                                     bool hasBioscanAction = false;
 
                                                     // explore getting bots to a scan
-                                                    var closestAgent = followBot.Key.GetComponent<PlayerAIBot>();
+                                                    var bot = followBot.Key.GetComponent<PlayerAIBot>();
                                                     // Assumes the first action is the root; if not, the
                                                     // cast yields null and the bot is skipped.
-                                                    var root = closestAgent.Actions[0].TryCast<RootPlayerBotAction>();
+                                                    var root = bot.Actions[0].TryCast<RootPlayerBotAction>();
 
                                                     if (root != null && root.m_useBioscanAction != null)
                                                     {
@@ -379,12 +379,12 @@ namespace BetterBots.Components
                                                             action.Bioscan = scan;
 
                                                             // Look to see if the bot already has a biosan action queued
-                                                            foreach (var bot in closestAgent.Actions)
+                                                            foreach (var botAction in bot.Actions)
                                                             {
                                                                 // Matched by the Il2Cpp type name string, so
                                                                 // renaming that type would silently stop detection
                                                                 // and a fresh action would be started every pass.
-                                                                if (bot.Cast<Il2CppSystem.Object>().GetIl2CppType().Name == "PlayerBotActionUseBioscan")
+                                                                if (botAction.Cast<Il2CppSystem.Object>().GetIl2CppType().Name == "PlayerBotActionUseBioscan")
                                                                 {
                                                                     action.Bioscan = scan;
                                                                     hasBioscanAction = true;
@@ -394,13 +394,13 @@ namespace BetterBots.Components
                                                             // If not, start one
                                                             if (!hasBioscanAction)
                                                             {
-                                                                Utils.BBLog.Message($"bot {closestAgent.m_playerAgent.PlayerName} sent to scan with {player.PlayerName}");
+                                                                Utils.BBLog.Message($"bot {bot.m_playerAgent.PlayerName} sent to scan with {player.PlayerName}");
                                                                 action.Bioscan = scan;
                                                                 // Started only when none is queued, so repeated
                                                                 // passes only retarget the existing action instead
                                                                 // of stacking new ones.
-                                                                closestAgent.StartAction(action);
-                                                                closestAgent.StartQueuedActions();
+                                                                bot.StartAction(action);
+                                                                bot.StartQueuedActions();
                                                             }
 
                                                             // IF required, teleport the bot to the scan

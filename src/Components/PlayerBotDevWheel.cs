@@ -18,12 +18,12 @@ namespace BetterBots.Components
                 PlayerBotManagerExtended.TryToGetClosestPlayerAgentToPlayer(PlayerManager.GetLocalPlayerAgent(), out PlayerAgent? closestAgent);
 
                 // No agent found leaves the out value null, and nothing is read.
-                var c = closestAgent?.GetComponent<PlayerAIBot>();
+                var bot = closestAgent?.GetComponent<PlayerAIBot>();
 
 
-                if (c != null)
+                if (bot != null)
                 {
-                    var root = c.m_rootAction.ActionBase.TryCast<RootPlayerBotAction>();
+                    var root = bot.m_rootAction.ActionBase.TryCast<RootPlayerBotAction>();
                 }
             }
         }

@@ -34,7 +34,7 @@ namespace BetterBots.Data
             Player = player;
         }
 
-        bool IsBackPackItemPrefferable()
+        bool IsBackpackSlotTaken()
         {
             var backpack = PlayerBackpackManager.GetBackpack(Player.Owner);
             return backpack.HasBackpackItem(UpcomingItemGrabStatus.Item.ItemDataBlock.inventorySlot);
@@ -57,7 +57,7 @@ namespace BetterBots.Data
             }
 
             // Skips items whose inventory slot is already filled in the backpack.
-            if (IsBackPackItemPrefferable())
+            if (IsBackpackSlotTaken())
             {
                 return;
             }
@@ -101,17 +101,17 @@ namespace BetterBots.Data
                 return false;
             }
 
-            float collecRange = RootPlayerBotAction.s_collectItemSearchDistance;
+            float collectRange = RootPlayerBotAction.s_collectItemSearchDistance;
             // During endless waves, or for weapon ammo packs, the search range is ten times the
             // normal distance.
             if (PlayerBotManagerExtended.HasEndlessWave() || UpcomingItemGrabStatus.Item.ItemDataBlock.persistentID == GameData.GD.Item.AmmoPackWeapon)
             {
                 // Extend distance for special pickups, they are really important when needed..
-                collecRange *= 10F;
+                collectRange *= 10F;
             }
 
             float distance = (UpcomingItemGrabStatus.Item.transform.position - Player.Position).magnitude;
-            return distance < collecRange;
+            return distance < collectRange;
         }
 
         static ItemPriorityData()

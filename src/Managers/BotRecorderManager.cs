@@ -38,10 +38,10 @@ namespace BetterBots.Managers
         /// </summary>
         static Rect[] s_guiSlots = new Rect[]
             {
-                new Rect(400f, 300f, 500f, 2000f),
-                new Rect(700f, 300f, 500f, 2000f),
-                new Rect(1000f, 300f, 500f, 2000f),
-                new Rect(1200f, 300f, 500f, 2000f)
+                new Rect(400f, m_recty, 500f, m_height),
+                new Rect(700f, m_recty, 500f, m_height),
+                new Rect(1000f, m_recty, 500f, m_height),
+                new Rect(1200f, m_recty, 500f, m_height)
             };
 
         private const float m_recty = 300f;

@@ -39,9 +39,9 @@ namespace BetterBots.Managers
             ConfigurationFile.Bind(entryAimBot, BetterBotsAimBot, entryAimBotDesc);
             // The stored value then overwrites the field so the rest of the mod sees the user's
             // choice.
-            if (ConfigurationFile.TryGetEntry(entryAimBot, out ConfigEntry<bool>? entry4))
+            if (ConfigurationFile.TryGetEntry(entryAimBot, out ConfigEntry<bool>? aimBotEntry))
             {
-                BetterBotsAimBot = entry4.Value;
+                BetterBotsAimBot = aimBotEntry.Value;
             }
 
             var entryHumanFF
@@ -50,9 +50,9 @@ namespace BetterBots.Managers
                 = new ConfigDescription("Humans inflict friendly fire on each other");
 
             ConfigurationFile.Bind(entryHumanFF, BetterBotsHumanFF, entryHumanFFDesc);
-            if (ConfigurationFile.TryGetEntry(entryHumanFF, out ConfigEntry<bool>? entry5))
+            if (ConfigurationFile.TryGetEntry(entryHumanFF, out ConfigEntry<bool>? humanFFEntry))
             {
-                BetterBotsHumanFF = entry5.Value;
+                BetterBotsHumanFF = humanFFEntry.Value;
             }
 
             var entryOpenContainer
@@ -61,20 +61,20 @@ namespace BetterBots.Managers
                 = new ConfigDescription("Bots automatically open containers they highlight");
 
             ConfigurationFile.Bind(entryOpenContainer, BetterBotsOpenContainers, entryOpenContainerDesc);
-            if (ConfigurationFile.TryGetEntry(entryOpenContainer, out ConfigEntry<bool>? entry6))
+            if (ConfigurationFile.TryGetEntry(entryOpenContainer, out ConfigEntry<bool>? openContainerEntry))
             {
-                BetterBotsOpenContainers = entry6.Value;
+                BetterBotsOpenContainers = openContainerEntry.Value;
             }
 
-            var entryBotMagic
+            var entryTeleport
                 = new ConfigDefinition("Bots Teleport", "Enabled");
-            var entryBotMagicDesc
+            var entryTeleportDesc
                 = new ConfigDescription("Bots teleport closer to players");
 
-            ConfigurationFile.Bind(entryBotMagic, BetterBotsTeleport, entryBotMagicDesc);
-            if (ConfigurationFile.TryGetEntry(entryBotMagic, out ConfigEntry<bool>? entry7))
+            ConfigurationFile.Bind(entryTeleport, BetterBotsTeleport, entryTeleportDesc);
+            if (ConfigurationFile.TryGetEntry(entryTeleport, out ConfigEntry<bool>? teleportEntry))
             {
-                BetterBotsTeleport = entry7.Value;
+                BetterBotsTeleport = teleportEntry.Value;
             }
 
             var entryStealthScanFix
@@ -83,9 +83,9 @@ namespace BetterBots.Managers
                 = new ConfigDescription("Stealth scans will not be set m_hasAlarm true (will not be colored red, might cause bots to ignore some of them)");
 
             ConfigurationFile.Bind(entryStealthScanFix, SkipStealthAlarm, entryStealthScanFixDesc);
-            if (ConfigurationFile.TryGetEntry(entryStealthScanFix, out ConfigEntry<bool>? entry8))
+            if (ConfigurationFile.TryGetEntry(entryStealthScanFix, out ConfigEntry<bool>? stealthScanFixEntry))
             {
-                SkipStealthAlarm = entry8.Value;
+                SkipStealthAlarm = stealthScanFixEntry.Value;
             }
 
             // Writes the file so any newly bound entries and their descriptions appear for the

@@ -78,22 +78,22 @@ namespace BetterBots.Managers
 
                 // The second argument is taken as a search depth of two nodes from this enemy's
                 // node.
-                var nearbyHibenatingEnemies = AIG_CourseGraph.GetReachableEnemiesInNodes(Enemy.CourseNode, 2);
-                if (nearbyHibenatingEnemies != null)
+                var nearbyHibernatingEnemies = AIG_CourseGraph.GetReachableEnemiesInNodes(Enemy.CourseNode, 2);
+                if (nearbyHibernatingEnemies != null)
                 {
-                    foreach (var otherHibenatingEnemy in nearbyHibenatingEnemies)
+                    foreach (var otherHibernatingEnemy in nearbyHibernatingEnemies)
                     {
-                        if (otherHibenatingEnemy == Enemy)
+                        if (otherHibernatingEnemy == Enemy)
                         {
                             continue;
                         }
 
-                        float distance = Vector3.Distance(Enemy.ListenerPosition, otherHibenatingEnemy.ListenerPosition);
+                        float distance = Vector3.Distance(Enemy.ListenerPosition, otherHibernatingEnemy.ListenerPosition);
                         // Adds a 10% margin to the other enemy's movement detection range. For
                         // example, a range of 10 gives a threshold of 11, so a sleeper 10.5 away
                         // blocks the attack.
-                        float movementDetection = otherHibenatingEnemy.EnemyDetectionData.movementDetectionDistance * 0.1F;
-                        if (otherHibenatingEnemy.EnemyDetectionData.movementDetectionDistance + movementDetection > distance)
+                        float movementDetection = otherHibernatingEnemy.EnemyDetectionData.movementDetectionDistance * 0.1F;
+                        if (otherHibernatingEnemy.EnemyDetectionData.movementDetectionDistance + movementDetection > distance)
                         {
                             return false;
                         }
@@ -129,12 +129,12 @@ namespace BetterBots.Managers
                 float closestDist = 0.0F;
                 for (int i = 0; i < enemy.Damage.DamageLimbs.Count; i++)
                 {
-                    Dam_EnemyDamageLimb damamgeLimbToTest = enemy.Damage.DamageLimbs[i];
-                    if (damamgeLimbToTest == null || damamgeLimbToTest.m_type == eLimbDamageType.Armor || damamgeLimbToTest.IsDestroyed) { continue; }
-                    Vector3 damageLimbPosition = damamgeLimbToTest.transform.position;
+                    Dam_EnemyDamageLimb damageLimbToTest = enemy.Damage.DamageLimbs[i];
+                    if (damageLimbToTest == null || damageLimbToTest.m_type == eLimbDamageType.Armor || damageLimbToTest.IsDestroyed) { continue; }
+                    Vector3 damageLimbPosition = damageLimbToTest.transform.position;
 
                     float distanceToLimb = (enemyEyePosition - damageLimbPosition).magnitude;
-                    AimSpot aimSpotToTest = new AimSpot { DamLimb = damamgeLimbToTest, Prio = damamgeLimbToTest.m_type == eLimbDamageType.Weakspot ? AimSpot.WEAK_LIMB_PRIO : AimSpot.DEFAULT_LIMB_PRIO };
+                    AimSpot aimSpotToTest = new AimSpot { DamLimb = damageLimbToTest, Prio = damageLimbToTest.m_type == eLimbDamageType.Weakspot ? AimSpot.WEAK_LIMB_PRIO : AimSpot.DEFAULT_LIMB_PRIO };
 
                     // A later limb replaces the current best if it is of higher Prio, or of equal
                     // Prio and closer to the eye.

@@ -85,16 +85,16 @@ namespace BetterBots.Managers
         public static float AddBonusMultiplier(float originalValue, float multiplier)
         {
             float bonusValue = originalValue * multiplier;
-            return originalValue += bonusValue;
+            return originalValue + bonusValue;
         }
 
         /// <summary>
         /// Returns originalValue * (1 - multiplier). For example, 10 with 0.2 gives 8.
         /// </summary>
-        public static float SubtractBonusMulitplier(float originalValue, float multiplier)
+        public static float SubtractBonusMultiplier(float originalValue, float multiplier)
         {
             float bonusValue = originalValue * multiplier;
-            return originalValue -= bonusValue;
+            return originalValue - bonusValue;
         }
 
         #region "Unlock storage introduction"
@@ -104,21 +104,21 @@ namespace BetterBots.Managers
         /// </summary>
         private static void UpdateForcedUnlockObjective()
         {
-            SyncedNavMarkerWrapper[] syncedNavMarkerWrapper = GuiManager.Current.m_playerPings;
+            SyncedNavMarkerWrapper[] playerPings = GuiManager.Current.m_playerPings;
             // Assumes at least four ping slots exist; fewer would throw.
             for (int i = 0; i < 4; i++)
             {
-                if (!syncedNavMarkerWrapper[i].NavMarkerIsVisible())
+                if (!playerPings[i].NavMarkerIsVisible())
                 {
                     continue;
                 }
 
-                if (IsPlayerSlotIndexBot(syncedNavMarkerWrapper[i].m_playerIndex))
+                if (IsPlayerSlotIndexBot(playerPings[i].m_playerIndex))
                 {
                     continue;
                 }
 
-                Collider[] possibleTargets = Physics.OverlapSphere(syncedNavMarkerWrapper[i].transform.position, 10F, LayerManager.MASK_PING_TARGET);
+                Collider[] possibleTargets = Physics.OverlapSphere(playerPings[i].transform.position, 10F, LayerManager.MASK_PING_TARGET);
                 if (possibleTargets.Length == 0)
                 {
                     continue;
@@ -134,9 +134,9 @@ namespace BetterBots.Managers
                         // Make sure only one bot try to unlock it..
                          !IsObjectReservedForUnlockAction(weakStorageToUnlock.gameObject) &&
                         // Find the closest bot with the needed interactionType..
-                         TryToGetClosestPlayerBotToStorage(weakStorageToUnlock.gameObject, weakStorageToUnlock.m_weakLock.m_lockType, out var botRecoder))
+                         TryToGetClosestPlayerBotToStorage(weakStorageToUnlock.gameObject, weakStorageToUnlock.m_weakLock.m_lockType, out var botRecorder))
                     {
-                        botRecoder.ForceUnlockAction(weakStorageToUnlock, weakStorageToUnlock.m_weakLock.m_lockType);
+                        botRecorder.ForceUnlockAction(weakStorageToUnlock, weakStorageToUnlock.m_weakLock.m_lockType);
                     }
                 }
             }
@@ -148,9 +148,9 @@ namespace BetterBots.Managers
         /// </summary>
         public static bool IsObjectReservedForUnlockAction(GameObject gameObject)
         {
-            for (int botReocderIndex = 0; botReocderIndex < m_botRecorders.Count; botReocderIndex++)
+            for (int botRecorderIndex = 0; botRecorderIndex < m_botRecorders.Count; botRecorderIndex++)
             {
-                BotRecorder botRecorder = m_botRecorders[botReocderIndex];
+                BotRecorder botRecorder = m_botRecorders[botRecorderIndex];
                 if (botRecorder.HasRootAction && !botRecorder.RootAction.m_unlockAction.IsTerminated() &&
                     botRecorder.RootAction.m_unlockAction.TargetGO == gameObject)
                 {
@@ -166,20 +166,20 @@ namespace BetterBots.Managers
             bestBotRecorder = null;
             float bestDist = 0;
 
-            for (int botReocderIndex = 0; botReocderIndex < m_botRecorders.Count; botReocderIndex++)
+            for (int botRecorderIndex = 0; botRecorderIndex < m_botRecorders.Count; botRecorderIndex++)
             {
-                BotRecorder botRecorder = m_botRecorders[botReocderIndex];
+                BotRecorder botRecorder = m_botRecorders[botRecorderIndex];
                 if (botRecorder.HasRootAction && botRecorder.Agent.Alive && botRecorder.RootAction.m_unlockAction.IsTerminated())
                 {
                     // Melee locks can be opened by any bot; other lock types need a bot carrying
                     // lock melters.
                     if (lockType == eWeakLockType.Melee || botRecorder.HasLockMelters())
                     {
-                        float DistanceBotToUnlockObject = Vector3.Distance(botRecorder.Agent.Position, storage.transform.position);
-                        if (bestBotRecorder == null || bestDist > DistanceBotToUnlockObject)
+                        float distanceBotToUnlockObject = Vector3.Distance(botRecorder.Agent.Position, storage.transform.position);
+                        if (bestBotRecorder == null || bestDist > distanceBotToUnlockObject)
                         {
                             bestBotRecorder = botRecorder;
-                            bestDist = DistanceBotToUnlockObject;
+                            bestDist = distanceBotToUnlockObject;
                         }
                     }
                 }
@@ -269,7 +269,7 @@ namespace BetterBots.Managers
             return false;
         }
 
-        public static void RegisterBotRecoder(BotRecorder botRecorder)
+        public static void RegisterBotRecorder(BotRecorder botRecorder)
         {
             if (!m_botRecorders.Contains(botRecorder))
             {
@@ -587,8 +587,8 @@ namespace BetterBots.Managers
         public static bool GetItemsFromStorageContainer(LG_ResourceContainer_Storage storage, out System.Collections.Generic.List<Item> storageItems)
         {
             storageItems = new System.Collections.Generic.List<Item>();
-            var boundries = storage.GetComponentsInChildren<BoxCollider>();
-            if (boundries != null && boundries.Count > 0)
+            var boundaries = storage.GetComponentsInChildren<BoxCollider>();
+            if (boundaries != null && boundaries.Count > 0)
             {
                 var colliders = Physics.OverlapSphere(storage.transform.position, 2F, LayerManager.MASK_APPLY_CARRY_ITEM, QueryTriggerInteraction.Ignore);
                 if (colliders.Length > 0)
@@ -598,9 +598,9 @@ namespace BetterBots.Managers
                         Item itemWithin = colliders[i].GetComponentInParent<Item>();
                         if (itemWithin != null)
                         {
-                            for (int boundriesIndex = 0; boundriesIndex < boundries.Count; boundriesIndex++)
+                            for (int boundaryIndex = 0; boundaryIndex < boundaries.Count; boundaryIndex++)
                             {
-                                if (boundries[boundriesIndex].bounds.Contains(itemWithin.transform.position))
+                                if (boundaries[boundaryIndex].bounds.Contains(itemWithin.transform.position))
                                 {
                                     storageItems.Add(itemWithin);
                                     break;

@@ -8,13 +8,13 @@ namespace BetterBots.PlayerActionBotDescriptors
     /// </summary>
     public abstract class PlayerBotActionDebugBase
     {
-        public virtual string GetDebugInformation(PlayerBotActionBase m_actionBase)
+        public virtual string GetDebugInformation(PlayerBotActionBase actionBase)
         {
             // Each field starts with a newline and tab, so the block hangs indented under whatever
             // header the caller prints first.
-            return "\n\tStatus : " + m_actionBase.m_descBase.Status.ToString() +
-                "\n\tRequiredLayers : " + m_actionBase.m_descBase.RequiredLayers.ToString() +
-                "\n\tPriority : <color=orange>" + m_actionBase.m_descBase.Prio.ToString() +"</color>";
+            return "\n\tStatus : " + actionBase.m_descBase.Status.ToString() +
+                "\n\tRequiredLayers : " + actionBase.m_descBase.RequiredLayers.ToString() +
+                "\n\tPriority : <color=orange>" + actionBase.m_descBase.Prio.ToString() +"</color>";
         }
     }
 }

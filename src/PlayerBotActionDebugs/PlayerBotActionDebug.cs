@@ -22,23 +22,23 @@ namespace BetterBots.PlayerBotActionDebugs
         /// <summary>
         /// Clears the previous readout, so Message reflects only the latest call.
         /// </summary>
-        public virtual void PrintFields(PlayerBotActionBase m_actionBase)
+        public virtual void PrintFields(PlayerBotActionBase actionBase)
         {
             ResetMessage();
             SetTitle(ActionName);
-            PrintBaseFields(m_actionBase);
+            PrintBaseFields(actionBase);
         }
 
-        protected void PrintBaseFields(PlayerBotActionBase m_actionBase)
+        protected void PrintBaseFields(PlayerBotActionBase actionBase)
         {
-            if (m_actionBase.m_descBase != null)
+            if (actionBase.m_descBase != null)
             {
-                AppendInformation("Status", m_actionBase.m_descBase.Status.ToString());
-                AppendInformation("Priority", "<color=orange>" + m_actionBase.m_descBase.Prio.ToString() + "</color>");
+                AppendInformation("Status", actionBase.m_descBase.Status.ToString());
+                AppendInformation("Priority", "<color=orange>" + actionBase.m_descBase.Prio.ToString() + "</color>");
             }
             else
             {
-                ApendErrorInformation("Action Descriptor is null!!");
+                AppendErrorInformation("Action Descriptor is null!!");
             }
         }
 
@@ -60,7 +60,7 @@ namespace BetterBots.PlayerBotActionDebugs
         
         protected void AppendColorInformation(string fieldName, Color color, object informationObj) => AppendColorInformation(fieldName, color, informationObj.ToString());
 
-        protected void ApendErrorInformation(string information) => m_currentMessage += "\n\t\t<color=red>" + information + "</color>";
+        protected void AppendErrorInformation(string information) => m_currentMessage += "\n\t\t<color=red>" + information + "</color>";
 
         public string Message { get => m_currentMessage; }
     }
@@ -78,12 +78,12 @@ namespace BetterBots.PlayerBotActionDebugs
         /// <summary>
         /// Sealed so the base order always stays reset, title, base fields, then extras.
         /// </summary>
-        public sealed override void PrintFields(PlayerBotActionBase m_actionBase)
+        public sealed override void PrintFields(PlayerBotActionBase actionBase)
         {
-            base.PrintFields(m_actionBase);
+            base.PrintFields(actionBase);
             // TryCast yields null when the action is not a PA, so overrides receive null for a
             // mismatched action.
-            this.PostAdditionalFields(m_actionBase.TryCast<PA>());
+            this.PostAdditionalFields(actionBase.TryCast<PA>());
         }
 
         protected virtual void PostAdditionalFields(PA action) { }

@@ -30,7 +30,7 @@ namespace BetterBots.Patches.ManualPatches
                 return;
 
             // The multiplier setting is currently 0.
-            value = PlayerBotManagerExtended.SubtractBonusMulitplier(value, BetterBots.Settings.DAMAGE_RESISTANCE_MULTIPLIER);
+            value = PlayerBotManagerExtended.SubtractBonusMultiplier(value, BetterBots.Settings.DAMAGE_RESISTANCE_MULTIPLIER);
         }
     }
 }

@@ -22,21 +22,21 @@ namespace BetterBots.Patches.ManualPatches
             if (ConfigurationPluginManager.BetterBotsHumanFF && !weaponRayData.owner.Owner.IsBot)
                 return true;
 
-            // After the checks above, flag always ends true for a non-null owner; the earlier
-            // condition never sets it true.
-            bool flag = false;
+            // After the checks above, noFriendlyFire always ends true for a non-null owner; the
+            // earlier condition never sets it true.
+            bool noFriendlyFire = false;
             if (!doDamage || !allowDirectionalBonus || weaponRayData.vfxBulletHit != null)
             {
-                flag = false;
+                noFriendlyFire = false;
             }
 
             if (!ConfigurationPluginManager.BetterBotsHumanFF)
-                flag = true;
+                noFriendlyFire = true;
 
             if (weaponRayData.owner.Owner.IsBot)
-                flag = true;
+                noFriendlyFire = true;
 
-            if(!flag)
+            if(!noFriendlyFire)
                 return true;
 
             // Hits on colliders in the enemy explosion target layers are reported as handled

@@ -17,20 +17,20 @@ namespace BetterBots.Patches.ManualPatches
 		{
 			if (sourceAgent != null)
 			{
-				bool NoDamage = false;
+				bool noDamage = false;
 				PlayerAgent playerAgent = sourceAgent.TryCast<PlayerAgent>();
 				if (playerAgent != null && playerAgent.Owner.IsBot)
 				{
-					NoDamage = true;
+					noDamage = true;
 				}
 				if (!ConfigurationPluginManager.BetterBotsHumanFF)
 				{
-					NoDamage = true;
+					noDamage = true;
                 }
-				// NoDamage can be set by the config alone, so this also requires the shooter to be
+				// noDamage can be set by the config alone, so this also requires the shooter to be
 				// a player; bullets from non-player agents always fall through and deal normal
 				// damage.
-				if (playerAgent != null && NoDamage)
+				if (playerAgent != null && noDamage)
 				{
 					Agent agent = __instance.GetBaseAgent();
 					// Only player targets are protected; bullets from players into any other agent

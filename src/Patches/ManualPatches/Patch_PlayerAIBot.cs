@@ -11,8 +11,8 @@ namespace BetterBots.Patches.ManualPatches
         [HarmonyPatch(nameof(PlayerAIBot.WantsCrouch))]
         static void Post_WantsToCrouch(PlayerAIBot __instance, ref bool __result)
         {
-            var recoder = __instance.Agent.gameObject.GetComponent<BotRecorder>();
-            if (recoder != null && recoder.SneakingRestricted)
+            var recorder = __instance.Agent.gameObject.GetComponent<BotRecorder>();
+            if (recorder != null && recorder.SneakingRestricted)
                 __result = false;
         }
 
@@ -20,8 +20,8 @@ namespace BetterBots.Patches.ManualPatches
         [HarmonyPatch(nameof(PlayerAIBot.HasTwitcherNearby))]
         static void Post_HasTwitcherNearby(PlayerAIBot __instance, ref bool __result)
         {
-            var recoder = __instance.Agent.gameObject.GetComponent<BotRecorder>();
-            if (recoder != null && recoder.SneakingRestricted)
+            var recorder = __instance.Agent.gameObject.GetComponent<BotRecorder>();
+            if (recorder != null && recorder.SneakingRestricted)
                 __result = false;
         }
     }

@@ -14,16 +14,16 @@ namespace BetterBots.Patches.ManualPatches
         [HarmonyPatch(nameof(PlayerBotActionCarryExpeditionItem.UpdateStateIdle))]
         static void Post_UpdateStateIdle(PlayerBotActionCarryExpeditionItem __instance)
         {
-            var botMono = __instance.m_agent.gameObject.GetComponent<BotRecorder>();
-            if (botMono == null)
+            var botRecorder = __instance.m_agent.gameObject.GetComponent<BotRecorder>();
+            if (botRecorder == null)
                 return;
 
-            if (botMono.IsDangerousToCollectExpeditionItem())
+            if (botRecorder.IsDangerousToCollectExpeditionItem())
                 return;
 
             // After an abort, while the first-item flag is set, pickup waits 3 seconds past the
             // abort time.
-            if(botMono.m_firstExpeditionItemTimer && botMono.m_abortExpeditionItemTimer + FirstExpeditionItemDelayTime >= Time.time)
+            if(botRecorder.m_firstExpeditionItemTimer && botRecorder.m_abortExpeditionItemTimer + FirstExpeditionItemDelayTime >= Time.time)
                 return;
 
             // Does not interrupt an item already carried or another running action.

@@ -12,7 +12,7 @@ namespace BetterBots.Patches.ManualPatches
         [HarmonyPatch(nameof(PlayerBotActionUseFirearm.TestFriendlyFire))]
         static bool Pre_TestFriendlyFire(PlayerBotActionUseFirearm __instance, ref bool __result)
         {
-            __result = PlayerBotManagerExtended.TryToHitEnemy(__instance.m_agent, out var point, out var hit);
+            __result = PlayerBotManagerExtended.TryToHitEnemy(__instance.m_agent, out _, out _);
             return false;
         }
     }

@@ -61,10 +61,10 @@ namespace BetterBots.Patches.ManualPatches
                     for (int i = 0; i < courseNode.MetaData.StorageContainers.Count; i++)
                     {
                         LG_ResourceContainer_Storage? storage = courseNode.MetaData.StorageContainers[i];
-                        LG_WeakResourceContainer? component = storage.gameObject.GetComponent<LG_WeakResourceContainer>();
+                        LG_WeakResourceContainer? weakContainer = storage.gameObject.GetComponent<LG_WeakResourceContainer>();
                         // Closed or non-weak containers are skipped; items are only taken from
                         // storage that is already open.
-                        if (component != null && component.ISOpen)
+                        if (weakContainer != null && weakContainer.ISOpen)
                         {
                             // The shared temp reservation is filled with this bot's id so that a
                             // reservation held by the same bot does not block it.
@@ -73,16 +73,15 @@ namespace BetterBots.Patches.ManualPatches
                             // Containers within 7 units of a human player are left for the humans.
                             if (!PlayerManager.Current.IsObjectReserved(RootPlayerBotAction.s_tempObjReservation) && !__instance.IsAnyHumanPlayerNear(storage.transform.position, 7f))
                             {
-                                Transform transform = storage.transform;
                                 // The stand point is offset backwards along the container's up
                                 // axis by the stand distance, then snapped to the nav mesh.
-                                Vector3 vector = transform.position - (transform.up * RootPlayerBotAction.s_collectItemStandDistance);
+                                Vector3 standPosition = storage.transform.position - (storage.transform.up * RootPlayerBotAction.s_collectItemStandDistance);
                                 // If no nav position exists the container is unreachable and is
                                 // ignored.
-                                if (__instance.SnapPositionToNav(vector, out vector))
+                                if (__instance.SnapPositionToNav(standPosition, out standPosition))
                                 {
                                     RootPlayerBotAction.s_tempPosReservation.CharacterID = characterId;
-                                    RootPlayerBotAction.s_tempPosReservation.Position = vector;
+                                    RootPlayerBotAction.s_tempPosReservation.Position = standPosition;
                                     if (!PlayerManager.Current.IsPositionReserved(RootPlayerBotAction.s_tempPosReservation))
                                     {
                                         float prio = __instance.m_collectItemAction.Prio;
@@ -94,8 +93,8 @@ namespace BetterBots.Patches.ManualPatches
                                         }
 
                                         // A true return from the restriction check rejects the
-                                        // position; prio and vector may also be adjusted by it.
-                                        if (!__instance.m_bot.ApplyRestrictionsToRootPosition(ref vector, ref prio) && PlayerBotManagerExtended.GetItemsFromStorageContainer(storage, out List<Item>? items))
+                                        // position; prio and standPosition may also be adjusted by it.
+                                        if (!__instance.m_bot.ApplyRestrictionsToRootPosition(ref standPosition, ref prio) && PlayerBotManagerExtended.GetItemsFromStorageContainer(storage, out List<Item>? items))
                                         {
                                             for (int itemIndex = 0; itemIndex < items.Count; itemIndex++)
                                             {
@@ -107,7 +106,7 @@ namespace BetterBots.Patches.ManualPatches
                                                     bestItem.UpcomingItemGrabStatus = new()
                                                     {
                                                         Item = item,
-                                                        Position = vector,
+                                                        Position = standPosition,
                                                         Container = storage,
                                                     };
                                                     // Each candidate is offered as the upcoming status;

@@ -15,7 +15,7 @@ namespace BetterBots.Patches.ManualPatches
             // Only the host adjusts aim, and only when the aim option is enabled and a target hit
             // was found.
             if (SNetwork.SNet.IsMaster && ConfigurationPluginManager.BetterBotsAimBot &&
-                PlayerBotManagerExtended.TryToHitEnemy(__instance.Owner, out Vector3 dir, out RaycastHit rayHit))
+                PlayerBotManagerExtended.TryToHitEnemy(__instance.Owner, out Vector3 dir, out _))
             {
                 __instance.Owner.TargetLookDir = dir;
                 // The muzzle is aligned as well as the look direction so the pellets leave along

@@ -37,10 +37,10 @@ namespace BetterBots.Patches.ManualPatches
                 // The align transform's parent agent identifies whether the shooter is a bot.
                 if(alignTransform != null && alignTransform.gameObject != null)
                 {
-                    PlayerAgent botAlign = alignTransform.gameObject.GetComponentInParent<PlayerAgent>();
-                    if (botAlign != null && botAlign.Owner != null)
+                    PlayerAgent alignAgent = alignTransform.gameObject.GetComponentInParent<PlayerAgent>();
+                    if (alignAgent != null && alignAgent.Owner != null)
                     {
-                        isBotAlign = botAlign.Owner.IsBot;
+                        isBotAlign = alignAgent.Owner.IsBot;
                     }
                 }
 
